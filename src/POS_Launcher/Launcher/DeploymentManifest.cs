@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Launcher
+{
+    internal class DeploymentManifest
+    {
+        internal Version SelfVersion { get; set; }
+        internal WaitStates StartState { get; set; }
+        internal List<vFile> Files { get; set; }
+        internal string BaseInstallDirectory { get; set; }
+        internal vFile getVFileByID(byte id)
+        {
+            foreach(var vfile in Files)
+            {
+                if (vfile.DependancyID == id)
+                    return vfile;
+            }
+            return null;
+        }
+        internal DeploymentManifest() { }
+        internal DeploymentManifest(List<vFile> files)
+        {
+            Files = files;
+        }
+    }
+    internal class vFile
+    {
+        internal string InstallDirectory { get; set; }
+        internal string CompleteInstallDirectory { get; set; }
+        internal string DownloadDirectory { get; set; }
+        internal DownloadStates DownloadState { get; set; }
+        internal Version FileVersion { get; set; }
+        internal byte DependancyID { get; set; }
+        internal string PartialInstallDirectory
+        {
+            get
+            {
+                List<string> e = InstallDirectory.Split(new char[] { '/' }).ToList();
+                e.RemoveAt(e.Count - 1);
+                string result = "";
+                e.ForEach(x => result += x);
+                return result;
+            }
+        }
+    }
+    internal class ManifestDeserializer
+    {
+        internal static DeploymentManifest Deserialize(string manifestText, string baseDownloadDirectory, string baseInstallDirectory)
+        {
+            try
+            {
+                DeploymentManifest returns = new DeploymentManifest();
+                returns.BaseInstallDirectory = baseInstallDirectory;
+                List<string> fileLines = manifestText.Split(new char[] { '{', '}', '[', ']', '\n', ';', ',' }).ToList();
+                for (int i = 0; i < fileLines.Count; i++)
+                {
+                    fileLines[i] = fileLines[i].Trim();
+                    if (String.IsNullOrWhiteSpace(fileLines[i]))
+                    {
+                        fileLines.RemoveAt(i);
+                        i = 0;
+                    }
+                }
+                returns.SelfVersion = new Version(fileLines[0]);
+                fileLines.RemoveAt(0);
+                fileLines[0] = fileLines[0].Replace(";", "");
+                if (fileLines[0] == WaitStates.CONTINUE.ToString())
+                    returns.StartState = WaitStates.CONTINUE;
+                else if (fileLines[0] == WaitStates.HALT.ToString())
+                    returns.StartState = WaitStates.HALT;
+                else
+                    returns.StartState = WaitStates.ERROR;
+                fileLines.RemoveAt(0);
+
+                returns.Files = new List<vFile>();
+                for (int i = 0; i < fileLines.Count; i++)
+                {
+                    vFile condense = new vFile();
+                    if (fileLines[0] == DownloadStates.NORMAL.ToString())
+                    {
+                        condense.DownloadState = DownloadStates.NORMAL;
+                        condense.DependancyID = Convert.ToByte(fileLines[1]);
+                        condense.DownloadDirectory = baseDownloadDirectory + fileLines[2];
+                        condense.InstallDirectory = fileLines[3];
+                        condense.CompleteInstallDirectory = baseInstallDirectory + fileLines[3];
+                        condense.FileVersion = new Version(fileLines[4]);
+                        fileLines.RemoveRange(0, 5);
+                    }
+                    else if (fileLines[0] == DownloadStates.DELETE.ToString())
+                    {
+                        condense.DownloadState = DownloadStates.DELETE;
+                        condense.DependancyID = Convert.ToByte(fileLines[1]);
+                        condense.InstallDirectory = fileLines[2];
+                        condense.CompleteInstallDirectory = baseInstallDirectory + fileLines[2];
+                        fileLines.RemoveRange(0, 4);
+                    }
+                    else
+                        return null;
+                    i = 0;
+                    returns.Files.Add(condense);
+                }
+                return returns;
+            }
+            catch { return null;}
+        }
+    }
+    internal struct Version
+    {
+        short MajorRevision { get; set; }
+        short MinorRevision { get; set; }
+        short Patch { get; set; }
+        internal Version(string version)
+        {
+            try
+            {
+                string[] e = version.Split(new char[] { '.' });
+                MajorRevision = Convert.ToInt16(e[0]);
+                MinorRevision = Convert.ToInt16(e[1]);
+                Patch = Convert.ToInt16(e[2]);
+            }
+            catch
+            {
+                MajorRevision = -100;
+                MinorRevision = -100;
+                Patch = -100;
+            }
+        }
+        public override string ToString()
+        {
+            return MajorRevision + "." + MinorRevision + "." + Patch;
+        }
+        public static bool operator >=(Version v1, Version v2)
+        {
+            if (v1.MajorRevision > v2.MajorRevision) return true;
+            else if (v1.MajorRevision < v2.MajorRevision) return false;
+            else
+            {
+                if (v1.MinorRevision > v2.MinorRevision) return true;
+                else if (v1.MinorRevision < v2.MinorRevision) return false;
+                else
+                {
+                    if (v1.Patch > v2.Patch) return true;
+                    else if (v1.Patch < v2.Patch) return false;
+                    else return true;
+                }
+            }
+        }
+        public static bool operator <=(Version v1, Version v2)
+        {
+            if (v1.MajorRevision > v2.MajorRevision) return false;
+            else if (v1.MajorRevision < v2.MajorRevision) return true;
+            else
+            {
+                if (v1.MinorRevision > v2.MinorRevision) return false;
+                else if (v1.MinorRevision < v2.MinorRevision) return true;
+                else
+                {
+                    if (v1.Patch > v2.Patch) return false;
+                    else if (v1.Patch < v2.Patch) return true;
+                    else return true;
+                }
+            }
+        }
+        public static bool operator >(Version v1, Version v2)
+        {
+            if (v1.MajorRevision > v2.MajorRevision) return true;
+            else if (v1.MajorRevision < v2.MajorRevision) return false;
+            else
+            {
+                if (v1.MinorRevision > v2.MinorRevision) return true;
+                else if (v1.MinorRevision < v2.MinorRevision) return false;
+                else
+                {
+                    if (v1.Patch > v2.Patch) return true;
+                    else if (v1.Patch < v2.Patch) return false;
+                    else return false;
+                }
+            }
+        }
+        public static bool operator <(Version v1, Version v2)
+        {
+            if (v1.MajorRevision > v2.MajorRevision) return false;
+            else if (v1.MajorRevision < v2.MajorRevision) return true;
+            else
+            {
+                if (v1.MinorRevision > v2.MinorRevision) return false;
+                else if (v1.MinorRevision < v2.MinorRevision) return true;
+                else
+                {
+                    if (v1.Patch > v2.Patch) return false;
+                    else if (v1.Patch < v2.Patch) return true;
+                    else return false;
+                }
+            }
+        }
+    }
+}
