@@ -40,7 +40,7 @@ namespace Launcher
                 List<string> e = InstallDirectory.Split(new char[] { '/' }).ToList();
                 e.RemoveAt(e.Count - 1);
                 string result = "";
-                e.ForEach(x => result += x);
+                result = String.Join("/", e);
                 return result;
             }
         }

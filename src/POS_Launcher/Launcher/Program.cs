@@ -8,6 +8,8 @@ namespace Launcher
     class Program
     {
         static bool Continue = true;
+        static string Cdn = Environment.GetEnvironmentVariable("POS_CDN") ?? "https://cdn.example/pos/";
+        static string Root = Environment.GetEnvironmentVariable("POS_ROOT") ?? "C:/POS/";
         static void Main(string[] args)
         {
             if (args.Length != 0)
@@ -16,7 +18,7 @@ namespace Launcher
                     Recieve("r cf");
                     Recieve("r l");
                 }
-            DskUtil.SetDownload("https://cdn.example/pos/rfspa/", "C:/POS/R/", "C:/POS/");
+            DskUtil.SetDownload(Cdn + "rfspa/", Root + "R/", Root);
             Recieve("h");
             while (Continue)
             {
@@ -48,12 +50,12 @@ namespace Launcher
                 {
                     if (arg[0] == 'r')
                     {
-                        DskUtil.SetDownload("https://cdn.example/pos/rfspa/", "C:/POS/R/", "C:/POS/");
+                        DskUtil.SetDownload(Cdn + "rfspa/", Root + "R/", Root);
                         arg = arg.Remove(0, 1).Trim();
                     }
                     else if (arg[0] == 'p')
                     {
-                        DskUtil.SetDownload("https://cdn.example/pos/prelauncher/", "C:/POS/P/", "C:/POS/");
+                        DskUtil.SetDownload(Cdn + "prelauncher/", Root + "P/", Root);
                         arg = arg.Remove(0, 1).Trim();
                     }
 
