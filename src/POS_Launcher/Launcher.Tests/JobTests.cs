@@ -101,6 +101,8 @@ namespace Launcher.Tests
             string output = Run("r c\nr r\nr c\n");
             int newer = output.IndexOf("There is a new version avaiable: 1.2.0");
             Assert.True(newer >= 0 && newer < output.IndexOf("The current version is up to date: 1.2.0"), output);
+            File.WriteAllText(root + "R/v.v", File.ReadAllText(root + "R/v.v").Replace("DELETE, 4, old.txt, 1.0.0;", ""));
+            Assert.Contains("There is a new version avaiable: 1.2.0", Run("r c\n"));
         }
 
         [Fact]

@@ -32,6 +32,15 @@ namespace Launcher.Tests
         }
 
         [Fact]
+        public void DeserializeSkipsEveryEmptyTokenAtTheStart()
+        {
+            DeploymentManifest m = ManifestDeserializer.Deserialize("{\r\n1.2.3;\r\nHALT;\r\nNORMAL, 1, app.exe, app.exe, 1.0.0;\r\n}", "", "");
+            Assert.Equal("1.2.3", m.SelfVersion.ToString());
+            Assert.Equal(WaitStates.HALT, m.StartState);
+            Assert.Single(m.Files);
+        }
+
+        [Fact]
         public void DeserializeGivesNullForAnEntryOfUnknownKind()
         {
             Assert.Null(ManifestDeserializer.Deserialize("1.0.0;CONTINUE;{NORMAL, 1, app.exe, app.exe, 1.0.0; FORCE, 2, a.txt, a.txt, 1.0.0;}", "", ""));

@@ -60,7 +60,7 @@ namespace Launcher
                     if (String.IsNullOrWhiteSpace(fileLines[i]))
                     {
                         fileLines.RemoveAt(i);
-                        i = 0;
+                        i--;
                     }
                 }
                 returns.SelfVersion = new Version(fileLines[0]);

@@ -58,7 +58,7 @@ namespace Launcher
                     DownloadList.Add(File);
                 }
             }
-            return DownloadList;
+            return AllFiles(new DeploymentManifest(DownloadList));
         }
         internal static bool? NeedsUpdating()
         {
@@ -105,7 +105,7 @@ namespace Launcher
         }
         internal static bool UpdateNeeded(vFile Newest, vFile Current)
         {
-            return Newest.FileVersion > Current.FileVersion;
+            return Current == null || Newest.FileVersion > Current.FileVersion;
         }
         internal static bool DiskDirectories(DeploymentManifest V)
         {
