@@ -158,8 +158,7 @@ namespace Launcher
                         if (Environment.CurrentDirectory != "C:\\POS\\L")
                         {
                             Console.ForegroundColor = ConsoleColor.Red;
-                            Console.WriteLine("!"
-                                + " This installation is not correct. Move this app.exe to: 'C:/POS/L/'");
+                            Console.WriteLine("! This installation is not correct. Move this app.exe to: 'C:/POS/L/'");
                             Console.ForegroundColor = ConsoleColor.White;
                         }
                         Console.WriteLine("\nAvaiable commands:\n");
