@@ -37,11 +37,9 @@ namespace Launcher
         {
             get
             {
-                List<string> e = InstallDirectory.Split(new char[] { '/' }).ToList();
-                e.RemoveAt(e.Count - 1);
-                string result = "";
-                result = String.Join("/", e);
-                return result;
+                List<string> folders = InstallDirectory.Split(new char[] { '/' }).ToList();
+                folders.RemoveAt(folders.Count - 1);
+                return String.Join("/", folders);
             }
         }
     }
