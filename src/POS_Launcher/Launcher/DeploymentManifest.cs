@@ -75,29 +75,29 @@ namespace Launcher
                 returns.Files = new List<vFile>();
                 for (int i = 0; i < fileLines.Count; i++)
                 {
-                    vFile condense = new vFile();
+                    vFile vfile = new vFile();
                     if (fileLines[0] == DownloadStates.NORMAL.ToString())
                     {
-                        condense.DownloadState = DownloadStates.NORMAL;
-                        condense.DependancyID = Convert.ToByte(fileLines[1]);
-                        condense.DownloadDirectory = baseDownloadDirectory + fileLines[2];
-                        condense.InstallDirectory = fileLines[3];
-                        condense.CompleteInstallDirectory = baseInstallDirectory + fileLines[3];
-                        condense.FileVersion = new Version(fileLines[4]);
+                        vfile.DownloadState = DownloadStates.NORMAL;
+                        vfile.DependancyID = Convert.ToByte(fileLines[1]);
+                        vfile.DownloadDirectory = baseDownloadDirectory + fileLines[2];
+                        vfile.InstallDirectory = fileLines[3];
+                        vfile.CompleteInstallDirectory = baseInstallDirectory + fileLines[3];
+                        vfile.FileVersion = new Version(fileLines[4]);
                         fileLines.RemoveRange(0, 5);
                     }
                     else if (fileLines[0] == DownloadStates.DELETE.ToString())
                     {
-                        condense.DownloadState = DownloadStates.DELETE;
-                        condense.DependancyID = Convert.ToByte(fileLines[1]);
-                        condense.InstallDirectory = fileLines[2];
-                        condense.CompleteInstallDirectory = baseInstallDirectory + fileLines[2];
+                        vfile.DownloadState = DownloadStates.DELETE;
+                        vfile.DependancyID = Convert.ToByte(fileLines[1]);
+                        vfile.InstallDirectory = fileLines[2];
+                        vfile.CompleteInstallDirectory = baseInstallDirectory + fileLines[2];
                         fileLines.RemoveRange(0, 4);
                     }
                     else
                         return null;
                     i = 0;
-                    returns.Files.Add(condense);
+                    returns.Files.Add(vfile);
                 }
                 return returns;
             }
@@ -113,10 +113,10 @@ namespace Launcher
         {
             try
             {
-                string[] e = version.Split(new char[] { '.' });
-                MajorRevision = Convert.ToInt16(e[0]);
-                MinorRevision = Convert.ToInt16(e[1]);
-                Patch = Convert.ToInt16(e[2]);
+                string[] parts = version.Split(new char[] { '.' });
+                MajorRevision = Convert.ToInt16(parts[0]);
+                MinorRevision = Convert.ToInt16(parts[1]);
+                Patch = Convert.ToInt16(parts[2]);
             }
             catch
             {
