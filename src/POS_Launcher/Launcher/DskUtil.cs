@@ -38,8 +38,8 @@ namespace Launcher
                 CreateDirectories(Engine);
                 return AllFiles(Engine);
             }
-            vFile File = new vFile { InstallDirectory = "v.v" };
-            if (!FileStable(File))
+            vFile versionFile = new vFile { InstallDirectory = "v.v" };
+            if (!FileStable(versionFile))
                 return AllFiles(Engine);
             string diskVersionString = DownloadService.ReadLocalLauncherVersionFile(InstallBase + "v.v");
             DeploymentManifest DiskEngine = ManifestDeserializer.Deserialize(diskVersionString, DownloadBase, InstallBase);
@@ -47,15 +47,14 @@ namespace Launcher
                 return AllFiles(Engine);
             foreach (var vfile in Engine.Files)
             {
-                File = vfile;
-                if (!FileStable(File))
+                if (!FileStable(vfile))
                 {
-                    DownloadList.Add(File);
+                    DownloadList.Add(vfile);
                     continue;
                 }
                 if (UpdateNeeded(vfile, DiskEngine.getVFileByID(vfile.DependancyID)))
                 {
-                    DownloadList.Add(File);
+                    DownloadList.Add(vfile);
                 }
             }
             return AllFiles(new DeploymentManifest(DownloadList));
@@ -74,8 +73,8 @@ namespace Launcher
                 CreateDirectories(Engine);
                 return true;
             }
-            vFile File = new vFile { InstallDirectory = "v.v" };
-            if (!FileStable(File))
+            vFile versionFile = new vFile { InstallDirectory = "v.v" };
+            if (!FileStable(versionFile))
                 return true;
             string diskVersionString = DownloadService.ReadLocalLauncherVersionFile(InstallBase + "v.v");
             DeploymentManifest DiskEngine = ManifestDeserializer.Deserialize(diskVersionString, DownloadBase, InstallBase);
@@ -83,8 +82,7 @@ namespace Launcher
                 return null;
             foreach (var vfile in Engine.Files)
             {
-                File = vfile;
-                if (!FileStable(File))
+                if (!FileStable(vfile))
                 {
                     return true;
                 }
