@@ -10,10 +10,8 @@ namespace Launcher
     {
         internal static string DownloadLauncherVersionFile(string VersionFileDirectory)
         {
-            string returns = "";
             using (WebClient wc = new WebClient())
-                returns = wc.DownloadString(VersionFileDirectory);
-            return returns;
+                return wc.DownloadString(VersionFileDirectory);
         }
         internal static string ReadLocalLauncherVersionFile(string path)
         {
